@@ -1,0 +1,7 @@
+namespace RoundTableLogic
+{
+    /// <summary>
+    /// Signature for handlers told that the chat history was cleared.
+    /// </summary>
+    public delegate void ChatCleared(object sender, ChatClearedEventArgs e);
+}

@@ -1,0 +1,7 @@
+namespace RoundTableLogic
+{
+    /// <summary>
+    /// Signature for handlers told that a conference changed.
+    /// </summary>
+    public delegate void ConferenceChanged(object sender, ConferenceChangedEventArgs e);
+}

@@ -1,5 +1,9 @@
 namespace RoundTableLogic
 {
+    public class ChatClearedEventArgs : System.EventArgs
+    {
+    }
+
     /// <summary>
     /// Signature for handlers told that the chat history was cleared.
     /// </summary>

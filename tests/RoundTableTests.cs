@@ -213,10 +213,10 @@ namespace RoundTableLogic.Tests
         {
             User cara = new User("cara", UserType.Student);
             Conference c = Host(m_Teacher, m_Ben, m_Anna, cara);
-            Participant anna = c.Participants.Get(m_Anna), ben = c.Participants.Get(m_Ben), carla = c.Participants.Get(cara);
+            Participant anna = c.Participants.Get(m_Anna), ben = c.Participants.Get(m_Ben), caraParticipant = c.Participants.Get(cara);
             Participant teacher = c.Participants.Get(m_Teacher);
             ben.AudioMode = AudioModes.Speaking;
-            carla.AudioMode = AudioModes.AskingForFloor;
+            caraParticipant.AudioMode = AudioModes.AskingForFloor;
             teacher.AudioMode = AudioModes.Speaking;
 
             c.SetActiveSpeaker(anna, false);
@@ -225,7 +225,7 @@ namespace RoundTableLogic.Tests
             c.SetActiveSpeaker(anna, true);
             Assert.Equal(AudioModes.Silent, ben.AudioMode);
             Assert.Equal(AudioModes.Silent, Seen(m_AnnaClient, m_Ben).AudioMode);
-            Assert.Equal(AudioModes.AskingForFloor, carla.AudioMode);
+            Assert.Equal(AudioModes.AskingForFloor, caraParticipant.AudioMode);
             Assert.Equal(AudioModes.Speaking, teacher.AudioMode);
         }
 

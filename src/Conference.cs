@@ -246,6 +246,11 @@ namespace RoundTableLogic
                 e.Participant.OnRoleChanged += new ParticipantRoleChanged(p_OnRoleChanged);
                 e.Participant.OnAudioModeChanged += new ParticipantAudioModeChanged(p_OnAudioModeChanged);
             }
+            else
+            {
+                e.Participant.OnRoleChanged -= new ParticipantRoleChanged(p_OnRoleChanged);
+                e.Participant.OnAudioModeChanged -= new ParticipantAudioModeChanged(p_OnAudioModeChanged);
+            }
             if (m_ParticipantChanged != null) m_ParticipantChanged(this, e);
         }
 

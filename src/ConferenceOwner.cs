@@ -134,7 +134,7 @@ namespace RoundTableLogic
 
         public void SendChatMessage(Conference c, string m)
         {
-            if (m_ChatThreads.Contains(System.Threading.Thread.CurrentThread.ManagedThreadId)) return;
+            lock (m_ChatThreads) if (m_ChatThreads.Contains(System.Threading.Thread.CurrentThread.ManagedThreadId)) return;
 
             ChatPacket cp = new ChatPacket();
             cp.Type = ChatPacketType.Message;
@@ -150,12 +150,12 @@ namespace RoundTableLogic
             item.Participant = p;
             try
             {
-                m_ChatThreads.Add(System.Threading.Thread.CurrentThread.ManagedThreadId);
+                lock (m_ChatThreads) m_ChatThreads.Add(System.Threading.Thread.CurrentThread.ManagedThreadId);
                 c.ChatItems.AddItem(item);
             }
             finally
             {
-                m_ChatThreads.Remove(System.Threading.Thread.CurrentThread.ManagedThreadId);
+                lock (m_ChatThreads) m_ChatThreads.Remove(System.Threading.Thread.CurrentThread.ManagedThreadId);
             }
         }
 
@@ -163,7 +163,9 @@ namespace RoundTableLogic
         {
             if (!m_Creator) return;
 
-            if (!m_ChatEnabledThreads.Contains(System.Threading.Thread.CurrentThread.ManagedThreadId))
+            bool inside;
+            lock (m_ChatEnabledThreads) inside = m_ChatEnabledThreads.Contains(System.Threading.Thread.CurrentThread.ManagedThreadId);
+            if (!inside)
             {
                 PropertyBag pb = new PropertyBag();
                 pb.Add(StringTable.au(61450913), b);
@@ -183,14 +185,14 @@ namespace RoundTableLogic
                 {
                     if (m_Creator && p.User.Equals(m_Me))
                     {
-                        m_RoleThreads.Add(System.Threading.Thread.CurrentThread.ManagedThreadId);
+                        lock (m_RoleThreads) m_RoleThreads.Add(System.Threading.Thread.CurrentThread.ManagedThreadId);
                         try
                         {
                             p.Role = Roles.Master;
                         }
                         finally
                         {
-                            m_RoleThreads.Remove(System.Threading.Thread.CurrentThread.ManagedThreadId);
+                            lock (m_RoleThreads) m_RoleThreads.Remove(System.Threading.Thread.CurrentThread.ManagedThreadId);
                         }
                         
                     }
@@ -219,7 +221,7 @@ namespace RoundTableLogic
         {
             try
             {
-                if (m_AudioModeThreads.Contains(System.Threading.Thread.CurrentThread.ManagedThreadId)) return;
+                lock (m_AudioModeThreads) if (m_AudioModeThreads.Contains(System.Threading.Thread.CurrentThread.ManagedThreadId)) return;
 
                 PropertyBag pb;
                 if (p.AudioMode == AudioModes.Speaking)
@@ -250,7 +252,7 @@ namespace RoundTableLogic
 
         public void RoleChanged(Conference c, Participant p)
         {
-            if (m_RoleThreads.Contains(System.Threading.Thread.CurrentThread.ManagedThreadId)) return;
+            lock (m_RoleThreads) if (m_RoleThreads.Contains(System.Threading.Thread.CurrentThread.ManagedThreadId)) return;
 
             PropertyBag pb = new PropertyBag();
             pb.Add(StringTable.au(61450939), (int)p.Role);
@@ -443,7 +445,7 @@ namespace RoundTableLogic
 
             try
             {
-                m_ChatEnabledThreads.Add(System.Threading.Thread.CurrentThread.ManagedThreadId);
+                lock (m_ChatEnabledThreads) m_ChatEnabledThreads.Add(System.Threading.Thread.CurrentThread.ManagedThreadId);
                 if (op == STM.Enums.StateOperation.set) 
                 {                    
                     c.ChatEnabled = Convert.ToBoolean(sl.Value);
@@ -455,7 +457,7 @@ namespace RoundTableLogic
             }
             finally
             {
-                m_ChatEnabledThreads.Remove(System.Threading.Thread.CurrentThread.ManagedThreadId);
+                lock (m_ChatEnabledThreads) m_ChatEnabledThreads.Remove(System.Threading.Thread.CurrentThread.ManagedThreadId);
             }
         }
 
@@ -469,7 +471,7 @@ namespace RoundTableLogic
             
             try
             {
-                m_RoleThreads.Add(System.Threading.Thread.CurrentThread.ManagedThreadId);
+                lock (m_RoleThreads) m_RoleThreads.Add(System.Threading.Thread.CurrentThread.ManagedThreadId);
 
                 if (op != STM.Enums.StateOperation.set) return;
 
@@ -487,7 +489,7 @@ namespace RoundTableLogic
             }
             finally
             {
-                m_RoleThreads.Remove(System.Threading.Thread.CurrentThread.ManagedThreadId);
+                lock (m_RoleThreads) m_RoleThreads.Remove(System.Threading.Thread.CurrentThread.ManagedThreadId);
             }
         }
 
@@ -538,7 +540,7 @@ namespace RoundTableLogic
 
                 // add thread since we modify a stm slot
 
-                m_AudioModeThreads.Add(System.Threading.Thread.CurrentThread.ManagedThreadId);
+                lock (m_AudioModeThreads) m_AudioModeThreads.Add(System.Threading.Thread.CurrentThread.ManagedThreadId);
                 if (op == STM.Enums.StateOperation.set)
                 {
                     for (int i = 0; i < Conferences.Count; i++)
@@ -556,7 +558,7 @@ namespace RoundTableLogic
             }
             finally
             {
-                m_AudioModeThreads.Remove(System.Threading.Thread.CurrentThread.ManagedThreadId);
+                lock (m_AudioModeThreads) m_AudioModeThreads.Remove(System.Threading.Thread.CurrentThread.ManagedThreadId);
             }
         }
 

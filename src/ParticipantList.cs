@@ -69,10 +69,13 @@ namespace RoundTableLogic
             return m_Participants.Contains(c);
         }
         /// <summary>
-        /// Raises a removal event even when the participant was not in the list.
+        /// Raises a removal event even when the participant was not in the list; when it was, the
+        /// event names the stored participant.
         /// </summary>
         public void Remove(Participant c)
         {
+            int i = m_Participants.IndexOf(c);
+            if (i != -1) c = m_Participants[i];
             m_Participants.Remove(c);
             if (OnParticipantChanged != null)
                 OnParticipantChanged(this, new ParticipantChangedEventArgs(c, false));

@@ -93,9 +93,18 @@ namespace RoundTableLogic.Tests
         public void LeaveAndEndReachTheOthers()
         {
             Conference c = Host(m_Teacher, m_Anna, m_Ben);
-            c.Participants.Remove(c.Participants.Get(m_Ben));
+            Participant ben = c.Participants.Get(m_Ben), bensCopy = Seen(m_AnnaClient, m_Ben);
+            int hostEvents = 0, annaEvents = 0;
+            c.OnParticipantAudioModeChanged += (s, e) => hostEvents++;
+            m_AnnaClient.Conferences[0].OnParticipantAudioModeChanged += (s, e) => annaEvents++;
+            c.Participants.Remove(ben);
             Assert.Null(Seen(m_AnnaClient, m_Ben));
             Assert.Equal(2, m_AnnaClient.Conferences[0].Participants.Count);
+            bensCopy.AudioMode = AudioModes.Speaking;
+            Assert.Equal(0, annaEvents);
+            c.Participants.Add(ben);
+            ben.AudioMode = AudioModes.Speaking;
+            Assert.Equal(1, hostEvents);
 
             m_Host.Conferences.Remove(c);
             Assert.Equal(0, m_AnnaClient.Conferences.Count);

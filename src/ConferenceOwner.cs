@@ -179,7 +179,6 @@ namespace RoundTableLogic
         {
             try
             {
-                Conference conf = c;
                 if (!m_Creator) return;
                 if (b)
                 {
@@ -199,16 +198,16 @@ namespace RoundTableLogic
                     PropertyBag pb = new PropertyBag();
                     pb.Add(StringTable.au(61450939), (int)p.Role);
                     pb.Add(StringTable.au(61450904), (int)p.AudioMode);
-                    pb.Add(StringTable.au(61450964), conf.Name);
+                    pb.Add(StringTable.au(61450964), c.Name);
                     pb.VisibleToAll = true;
                     pb.Inherit = true;
-                    m_STM.CommonOperationsInterface.SetState(conf.Classroom, p.User, pb);
-                    m_STM.CommonOperationsInterface.AddUserToSession(conf.Classroom, conf.Session, p.User);
+                    m_STM.CommonOperationsInterface.SetState(c.Classroom, p.User, pb);
+                    m_STM.CommonOperationsInterface.AddUserToSession(c.Classroom, c.Session, p.User);
 
                 }
                 else
                 {
-                    m_STM.CommonOperationsInterface.RemoveUserFromSession(conf.Classroom, conf.Session, p.User);
+                    m_STM.CommonOperationsInterface.RemoveUserFromSession(c.Classroom, c.Session, p.User);
                 }
             }
             catch (NullReferenceException)
@@ -323,10 +322,9 @@ namespace RoundTableLogic
 
         private void Events_eventSessionUserChanged(IClassRoom classRoom, ISession session, IUser user, STM.Enums.StateOperation op)
         {
-            int sid = 0;
             Conference dummyConf = new Conference(classRoom, session.SessionId);
 
-            sid = Conferences.IndexOf(dummyConf);
+            int sid = Conferences.IndexOf(dummyConf);
             if (sid == -1) return;
 
             if (user.StateListInterface.GetProperty(StringTable.au(61450939)) == null)
@@ -416,7 +414,7 @@ namespace RoundTableLogic
                     for (int i = 0; i < users.UserListInterface.Count; i++)
                     {
                         Participant p = new Participant(users.UserListInterface.GetUserInterface(i));
-                        if (((IStateListOwner)p.User).StateListInterface.GetProperty(StringTable.au(61450964)) != null)
+                        if (p.User.StateListInterface.GetProperty(StringTable.au(61450964)) != null)
                         {
                             c.Participants.Add(p);
                         }

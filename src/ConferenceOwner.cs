@@ -50,8 +50,8 @@ namespace RoundTableLogic
 
             // property hook events
             m_STM.Events.HookProperty(StringTable.au(61450839), new STMSessionPropertyChanged(Events_eventConferenceNamePropertyChanged));
-            m_STM.Events.HookProperty(StringTable.au(61450913), new STMSessionPropertyChanged(Events_eventSessionPropertyChanged));
-            m_STM.Events.HookProperty(StringTable.au(61450939), new STMUserPropertyChanged(Events_eventUserPropertyChanged));
+            m_STM.Events.HookProperty(StringTable.au(61450913), new STMSessionPropertyChanged(Events_eventChatEnabledPropertyChanged));
+            m_STM.Events.HookProperty(StringTable.au(61450939), new STMUserPropertyChanged(Events_eventUserRolePropertyChanged));
             m_STM.Events.HookProperty(StringTable.au(61450904), new STMUserPropertyChanged(Events_eventUserAudioModePropertyChanged));
             m_STM.Events.HookProperty("STM_VOLUME", new STMUserPropertyChanged(Events_eventUserVolumePropertyChanged));
         }
@@ -324,8 +324,8 @@ namespace RoundTableLogic
         {
             Conference dummyConf = new Conference(classRoom, session.SessionId);
 
-            int sid = Conferences.IndexOf(dummyConf);
-            if (sid == -1) return;
+            int inx = Conferences.IndexOf(dummyConf);
+            if (inx == -1) return;
 
             if (user.StateListInterface.GetProperty(StringTable.au(61450939)) == null)
             {
@@ -343,7 +343,7 @@ namespace RoundTableLogic
                     Participant p = new Participant(user);
                     p.Role = r;
                     p.AudioMode = am;
-                    Conferences[sid].Participants.Add(p);
+                    Conferences[inx].Participants.Add(p);
                 }
             }
 
@@ -351,7 +351,7 @@ namespace RoundTableLogic
             {
                 Participant p = new Participant(user);
 
-                Conferences[sid].Participants.Remove(p);
+                Conferences[inx].Participants.Remove(p);
             }            
         }
 
@@ -432,14 +432,14 @@ namespace RoundTableLogic
 
         #region state handling
 
-        private void Events_eventSessionPropertyChanged(IClassRoom cRoom, ISession session, string key, IStateList sl, STM.Enums.StateOperation op)
+        private void Events_eventChatEnabledPropertyChanged(IClassRoom cRoom, ISession session, string key, IStateList sl, STM.Enums.StateOperation op)
         {
             if (sl.Creator.Equals(m_Me)) return;
 
             Conference dummyConf = new Conference(session.SessionId);
-            int sid = Conferences.IndexOf(dummyConf);
-            if (sid == -1) return;
-            Conference c = Conferences[sid];
+            int inx = Conferences.IndexOf(dummyConf);
+            if (inx == -1) return;
+            Conference c = Conferences[inx];
 
             try
             {
@@ -463,7 +463,7 @@ namespace RoundTableLogic
 
         # region state handling
 
-        private void Events_eventUserPropertyChanged(IClassRoom cRoom, IUser user, string key, IStateList sl, STM.Enums.StateOperation op)
+        private void Events_eventUserRolePropertyChanged(IClassRoom cRoom, IUser user, string key, IStateList sl, STM.Enums.StateOperation op)
         {
             if (sl.Creator.Equals(m_Me)) return;
             
